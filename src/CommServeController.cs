@@ -1483,8 +1483,8 @@ namespace GALLANIX.WebServer.Controllers
             int isPublic = GetConvertParameter<int>("isPublic", 0, "GetDefaultAlarm");
 
             var cvwebhandlerObj = new CVWebHandlerCommServe();
-            var geoLocations = cvwebhandlerObj.GetDefaultAlarm(commcellID, ccGroupId, companyId, isPublic);
-            return Ok(geoLocations);
+            var alarmTemplates = cvwebhandlerObj.GetDefaultAlarm(commcellID, ccGroupId, companyId, isPublic);
+            return Ok(alarmTemplates);
         }
 
         [HttpPost("/CommCell/ActivityControl/{activityType}/Action/Enable")]
@@ -1648,9 +1648,9 @@ namespace GALLANIX.WebServer.Controllers
             int jobId = GetConvertParameter<int>("jobId", 0, "browseEvents");
             bool showAnomalous = GetConvertParameter<bool>("showAnomalous", false, "browseEvents");
             var cvwebhandlerObj = new CVWebHandlerCommServe();
-            var geoLocations = cvwebhandlerObj.browseEvents(clientId, fromTime, toTime, showInfo, showMinor, showMajor, showCritical, showGuiAudit
+            var events = cvwebhandlerObj.browseEvents(clientId, fromTime, toTime, showInfo, showMinor, showMajor, showCritical, showGuiAudit
                 , jobId, showAnomalous);
-            return Ok(geoLocations);
+            return Ok(events);
         }
 
         [HttpGet("/Events/{eventId}")]
@@ -1702,11 +1702,11 @@ namespace GALLANIX.WebServer.Controllers
         {
             bool adminConsole = GetConvertParameter<bool>("adminConsole", false, "GetAdvanceKeyInfo");
             string relativePath = GetConvertParameter<string>("relativePath", "", "GetAdvanceKeyInfo");
-            AppMsg.GetAdvanceKeyInfoReq m  = new AppMsg.GetAdvanceKeyInfoReq();
-            m.relativePath = relativePath;
-            m.adminConsole = adminConsole;
+            AppMsg.GetAdvanceKeyInfoReq request = new AppMsg.GetAdvanceKeyInfoReq();
+            request.relativePath = relativePath;
+            request.adminConsole = adminConsole;
 
-            var procObj= ProcessMessage(m, LoggedInUserId, CurrentLocaleId, "GetAdvanceKeyInfo");
+            var procObj= ProcessMessage(request, LoggedInUserId, CurrentLocaleId, "GetAdvanceKeyInfo");
 
             return Ok(procObj);
 
