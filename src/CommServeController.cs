@@ -54,7 +54,7 @@ namespace GALLANIX.WebServer.Controllers
 
         public CommserveController(IServiceProvider provider, ICommServeRESTApiDBContext cvContext) : base(provider)
         {
-            CurrentLocaleId = (int)WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
             commServContext = cvContext;
         }
 
@@ -718,10 +718,8 @@ namespace GALLANIX.WebServer.Controllers
 
             CommCellEntity commcellEntity = new CommCellEntity() { csGUID = guid };
 
-            int userId = LoggedInUserId;
-
             globalEntitySearchResp = new CVWebHandlerCommServe().GetEntities(urlDecoded, entityType,
-                pageNum, pageSize, detailedProperty, commcellEntity, userId, exactMatch, isMultiCommcellSearch);
+                pageNum, pageSize, detailedProperty, commcellEntity, LoggedInUserId, exactMatch, isMultiCommcellSearch);
 
             if (getEnumNames == 1)
             {
