@@ -1637,7 +1637,7 @@ namespace GALLANIX.WebServer.Controllers
             int strMinLat = GetConvertParameter<int>("strMinLat", 0, "browseEvents");
             int clientId = GetConvertParameter<int>("clientId", -1, "browseEvents");
             long fromTime = GetConvertParameter<int>("fromTime", 0, "browseEvents");
-            long toTime = GetConvertParameter<long>("toTime", (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds, "browseEvents");
+            long toTime = GetConvertParameter<long>("toTime", (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds, "browseEvents");
             bool showInfo = GetConvertParameter<bool>("showInfo", true, "browseEvents");
             bool showMinor = GetConvertParameter<bool>("showMinor", true, "browseEvents");
             bool showMajor = GetConvertParameter<bool>("showMajor", true, "browseEvents");
